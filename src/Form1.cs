@@ -75,7 +75,7 @@ namespace HBModManager
                             var fileStream = new FileStream(tempFile, FileMode.Create);
                             task2.Result.CopyTo(fileStream);
                             fileStream.Close();
-                            ZipFile.ExtractToDirectory(tempFile, game, true);
+                            using (var zip = ZipFile.OpenRead(tempFile)) zip.ExtractToDirectory(game, true);
                             Directory.CreateDirectory(game + "\\Mods");
                             Directory.CreateDirectory(game + "\\UserData");
                         }
@@ -157,7 +157,7 @@ namespace HBModManager
                         {
                             if (ex.InnerException is HttpRequestException request)
                             {
-                                if (request.StatusCode == HttpStatusCode.NotFound)
+                                if (request.Message.Contains(((int)HttpStatusCode.NotFound).ToString()))
                                 {
                                     MessageBox.Show("That mod doesn't exist", "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
                                     return;
@@ -429,8 +429,7 @@ namespace HBModManager
             Deploy(sender, e);
         }
 
-        [GeneratedRegex(@"[A-Z]:\\")]
-        private partial Regex DriveRegex();
+        private static Regex DriveRegex() => new(@"[A-Z]:\\");
     }
 
     public class Package
