@@ -173,7 +173,7 @@ namespace HBModManager
             // Form1
             // 
             AutoScaleDimensions = new SizeF(8F, 20F);
-            AutoScaleMode = AutoScaleMode.Font;
+            AutoScaleMode = AutoScaleMode.None;
             ClientSize = new Size(1456, 784);
             Controls.Add(disableAll);
             Controls.Add(enableAll);

@@ -11,6 +11,8 @@ namespace HBModManager
     {
         private string? game;
         private readonly HttpClient client = new();
+        private readonly string thunderstore = Environment.GetEnvironmentVariable("THUNDERSTORE_URL") ?? "https://thunderstore.io";
+        private readonly string melonLoader = Environment.GetEnvironmentVariable("MELONLOADER_URL") ?? "https://github.com/LavaGang/MelonLoader/releases/download/v0.5.4/MelonLoader.x64.zip";
 
         public Form1()
         {
@@ -19,7 +21,7 @@ namespace HBModManager
 
         private void Start(object sender, EventArgs e)
         {
-            var task = client.GetStringAsync("https://thunderstore.io/api/experimental/package/drarovio/HBModManager/");
+            var task = client.GetStringAsync(thunderstore + "/api/experimental/package/drarovio/HBModManager/");
             task.Wait();
             var package = JsonConvert.DeserializeObject<Package>(task.Result);
             if (Version.Parse(package!.latest.version_number) > new Version(1, 2, 3))
@@ -46,8 +48,8 @@ namespace HBModManager
             }
             else
             {
-                Directory.CreateDirectory("Mods\\Enabled");
-                Directory.CreateDirectory("Mods\\Disabled");
+                Directory.CreateDirectory("Mods/Enabled");
+                Directory.CreateDirectory("Mods/Disabled");
                 var steam = Registry.CurrentUser.OpenSubKey("Software\\Valve\\Steam");
                 if (steam != null)
                 {
@@ -58,7 +60,7 @@ namespace HBModManager
                         {
                             var path = line;
                             var drive = line.IndexOf(match.ToString());
-                            path = path[drive..].Replace("\\\\", "\\").Replace("\"", "\\steamapps\\common\\Hard Bullet");
+                            path = path[drive..].Replace("\\\\", "/").Replace("\"", "/steamapps/common/Hard Bullet");
                             if (Directory.Exists(path))
                             {
                                 game = path;
@@ -67,20 +69,20 @@ namespace HBModManager
                     }
                     if (game != null)
                     {
-                        if (!File.Exists(game + "\\MelonLoader\\MelonLoader.dll") || FileVersionInfo.GetVersionInfo(game + "\\MelonLoader\\MelonLoader.dll").ProductVersion != "0.5.4")
+                        if (!File.Exists(game + "/MelonLoader/MelonLoader.dll") || FileVersionInfo.GetVersionInfo(game + "/MelonLoader/MelonLoader.dll").ProductVersion != "0.5.4")
                         {
-                            var task2 = client.GetStreamAsync("https://github.com/LavaGang/MelonLoader/releases/download/v0.5.4/MelonLoader.x64.zip");
+                            var task2 = client.GetStreamAsync(melonLoader);
                             task2.Wait();
                             var tempFile = Path.GetTempFileName();
                             var fileStream = new FileStream(tempFile, FileMode.Create);
                             task2.Result.CopyTo(fileStream);
                             fileStream.Close();
                             using (var zip = ZipFile.OpenRead(tempFile)) zip.ExtractToDirectory(game, true);
-                            Directory.CreateDirectory(game + "\\Mods");
-                            Directory.CreateDirectory(game + "\\UserData");
+                            Directory.CreateDirectory(game + "/Mods");
+                            Directory.CreateDirectory(game + "/UserData");
                         }
-                        GetMods("Mods\\Enabled");
-                        GetMods("Mods\\Disabled");
+                        GetMods("Mods/Enabled");
+                        GetMods("Mods/Disabled");
                     }
                     else
                     {
@@ -100,27 +102,27 @@ namespace HBModManager
         {
             foreach (var directory in Directory.GetDirectories(folder))
             {
-                var package = directory.Split("\\").Last().Split("-");
+                var package = Path.GetFileName(directory).Split("-");
                 var modded = false;
                 foreach (var modFile in Directory.GetFiles(directory, "*", SearchOption.AllDirectories))
                 {
-                    foreach (var filePath in Directory.GetFiles(game + "\\Mods", "*", SearchOption.AllDirectories))
+                    foreach (var filePath in Directory.GetFiles(game + "/Mods", "*", SearchOption.AllDirectories))
                     {
-                        if (modFile.Split("\\").Last() == filePath.Split("\\").Last())
+                        if (Path.GetFileName(modFile) == Path.GetFileName(filePath))
                         {
                             modded = true;
                         }
                     }
-                    foreach (var filePath in Directory.GetFiles(game + "\\UserData", "*", SearchOption.AllDirectories))
+                    foreach (var filePath in Directory.GetFiles(game + "/UserData", "*", SearchOption.AllDirectories))
                     {
-                        if (modFile.Split("\\").Last() == filePath.Split("\\").Last())
+                        if (Path.GetFileName(modFile) == Path.GetFileName(filePath))
                         {
                             modded = true;
                         }
                     }
                 }
                 var updateText = "";
-                var task = client.GetStringAsync($"https://thunderstore.io/api/experimental/package/{package[0]}/{package[1]}/");
+                var task = client.GetStringAsync($"{thunderstore}/api/experimental/package/{package[0]}/{package[1]}/");
                 task.Wait();
                 var json = JsonConvert.DeserializeObject<Package>(task.Result);
                 if (json!.latest.version_number != package[2])
@@ -131,6 +133,7 @@ namespace HBModManager
                 if (json.is_deprecated)
                 {
                     Uninstall(mods.Rows[^1]);
+                    mods.Rows.Remove(mods.Rows[^1]);
                 }
             }
         }
@@ -181,7 +184,7 @@ namespace HBModManager
 
         private string InstallMod(string author, string name)
         {
-            var task = client.GetStringAsync($"https://thunderstore.io/api/experimental/package/{author}/{name}/");
+            var task = client.GetStringAsync($"{thunderstore}/api/experimental/package/{author}/{name}/");
             task.Wait();
             var mod = JsonConvert.DeserializeObject<Package>(task.Result);
             bool modded = false;
@@ -197,17 +200,17 @@ namespace HBModManager
                 if (!mod!.is_deprecated)
                 {
                     bool installed = false;
-                    foreach (var directory in Directory.GetDirectories("Mods\\Enabled"))
+                    foreach (var directory in Directory.GetDirectories("Mods/Enabled"))
                     {
-                        var package = directory.Split("\\").Last().Split("-");
+                        var package = Path.GetFileName(directory).Split("-");
                         if (package[0] == author && package[1] == name)
                         {
                             installed = true;
                         }
                     }
-                    foreach (var directory in Directory.GetDirectories("Mods\\Disabled"))
+                    foreach (var directory in Directory.GetDirectories("Mods/Disabled"))
                     {
-                        var package = directory.Split("\\").Last().Split("-");
+                        var package = Path.GetFileName(directory).Split("-");
                         if (package[0] == author && package[1] == name)
                         {
                             installed = true;
@@ -244,24 +247,24 @@ namespace HBModManager
             var fileStream = new FileStream(tempFile, FileMode.Create);
             task.Result.CopyTo(fileStream);
             fileStream.Close();
-            ZipFile.ExtractToDirectory(tempFile, "Mods\\Enabled\\" + mod.latest.full_name);
+            ZipFile.ExtractToDirectory(tempFile, "Mods/Enabled/" + mod.latest.full_name);
             foreach (var dependancy in mod.latest.dependencies!)
             {
                 var package = dependancy.Split("-");
                 if (package[0] != "LavaGang" && package[1] != "MelonLoader")
                 {
                     bool installed = false;
-                    foreach (var directory in Directory.GetDirectories("Mods\\Enabled"))
+                    foreach (var directory in Directory.GetDirectories("Mods/Enabled"))
                     {
-                        var packageName = directory.Split("\\").Last().Split("-");
+                        var packageName = Path.GetFileName(directory).Split("-");
                         if (packageName[0] == package[0] && packageName[1] == package[1])
                         {
                             installed = true;
                         }
                     }
-                    foreach (var directory in Directory.GetDirectories("Mods\\Disabled"))
+                    foreach (var directory in Directory.GetDirectories("Mods/Disabled"))
                     {
-                        var packageName = directory.Split("\\").Last().Split("-");
+                        var packageName = Path.GetFileName(directory).Split("-");
                         if (packageName[0] == package[0] && packageName[1] == package[1])
                         {
                             installed = true;
@@ -282,50 +285,50 @@ namespace HBModManager
         private void Uninstall(DataGridViewRow row)
         {
             var modName = row.Cells[2].Value.ToString() + "-" + row.Cells[1].Value.ToString() + "-" + row.Cells[3].Value.ToString();
-            if (Directory.Exists("Mods\\Enabled\\" + modName))
+            if (Directory.Exists("Mods/Enabled/" + modName))
             {
-                Directory.Move("Mods\\Enabled\\" + modName, "Mods\\Disabled\\" + modName);
+                Directory.Move("Mods/Enabled/" + modName, "Mods/Disabled/" + modName);
             }
             Deploy(this, new EventArgs());
-            Directory.Delete("Mods\\Disabled\\" + modName, true);
+            Directory.Delete("Mods/Disabled/" + modName, true);
         }
 
         private void Deploy(object sender, EventArgs e)
         {
-            foreach (var directory in Directory.GetDirectories("Mods\\Enabled"))
+            foreach (var directory in Directory.GetDirectories("Mods/Enabled"))
             {
                 foreach (var modFile in Directory.GetFiles(directory, "*", SearchOption.AllDirectories))
                 {
                     switch (Path.GetExtension(modFile))
                     {
                         case ".dll":
-                            File.Copy(modFile, game + "\\Mods\\" + modFile.Split("\\").Last(), true);
+                            File.Copy(modFile, game + "/Mods/" + Path.GetFileName(modFile), true);
                             break;
                         case ".npc":
-                            Directory.CreateDirectory(game + "\\UserData\\CustomNPCs");
-                            File.Copy(modFile, game + "\\UserData\\CustomNPCs\\" + modFile.Split("\\").Last(), true);
+                            Directory.CreateDirectory(game + "/UserData/CustomNPCs");
+                            File.Copy(modFile, game + "/UserData/CustomNPCs/" + Path.GetFileName(modFile), true);
                             break;
                         case ".hbm":
-                            Directory.CreateDirectory(game + "\\UserData\\CustomMaps");
-                            File.Copy(modFile, game + "\\UserData\\CustomMaps\\" + modFile.Split("\\").Last(), true);
+                            Directory.CreateDirectory(game + "/UserData/CustomMaps");
+                            File.Copy(modFile, game + "/UserData/CustomMaps/" + Path.GetFileName(modFile), true);
                             break;
                     }
                 }
             }
-            foreach (var directory in Directory.GetDirectories("Mods\\Disabled"))
+            foreach (var directory in Directory.GetDirectories("Mods/Disabled"))
             {
                 foreach (var modFile in Directory.GetFiles(directory, "*", SearchOption.AllDirectories))
                 {
-                    foreach (var filePath in Directory.GetFiles(game + "\\Mods", "*", SearchOption.AllDirectories))
+                    foreach (var filePath in Directory.GetFiles(game + "/Mods", "*", SearchOption.AllDirectories))
                     {
-                        if (modFile.Split("\\").Last() == filePath.Split("\\").Last())
+                        if (Path.GetFileName(modFile) == Path.GetFileName(filePath))
                         {
                             File.Delete(filePath);
                         }
                     }
-                    foreach (var filePath in Directory.GetFiles(game + "\\UserData", "*", SearchOption.AllDirectories))
+                    foreach (var filePath in Directory.GetFiles(game + "/UserData", "*", SearchOption.AllDirectories))
                     {
-                        if (modFile.Split("\\").Last() == filePath.Split("\\").Last())
+                        if (Path.GetFileName(modFile) == Path.GetFileName(filePath))
                         {
                             File.Delete(filePath);
                         }
@@ -361,11 +364,11 @@ namespace HBModManager
                     var modName = mods.Rows[e.RowIndex].Cells[2].Value.ToString() + "-" + mods.Rows[e.RowIndex].Cells[1].Value.ToString() + "-" + mods.Rows[e.RowIndex].Cells[3].Value.ToString();
                     if ((bool)mods.Rows[e.RowIndex].Cells[e.ColumnIndex].Value)
                     {
-                        Directory.Move("Mods\\Disabled\\" + modName, "Mods\\Enabled\\" + modName);
+                        Directory.Move("Mods/Disabled/" + modName, "Mods/Enabled/" + modName);
                     }
                     else
                     {
-                        Directory.Move("Mods\\Enabled\\" + modName, "Mods\\Disabled\\" + modName);
+                        Directory.Move("Mods/Enabled/" + modName, "Mods/Disabled/" + modName);
                     }
                     Deploy(sender, e);
                 }
@@ -405,9 +408,9 @@ namespace HBModManager
 
         private void EnableAll(object sender, EventArgs e)
         {
-            foreach (string path in Directory.GetDirectories("Mods\\Disabled"))
+            foreach (string path in Directory.GetDirectories("Mods/Disabled"))
             {
-                Directory.Move(path, "Mods\\Enabled\\" + path.Split("\\").Last());
+                Directory.Move(path, "Mods/Enabled/" + Path.GetFileName(path));
             }
             foreach (DataGridViewRow row in mods.Rows)
             {
@@ -418,9 +421,9 @@ namespace HBModManager
 
         private void DisableAll(object sender, EventArgs e)
         {
-            foreach (string path in Directory.GetDirectories("Mods\\Enabled"))
+            foreach (string path in Directory.GetDirectories("Mods/Enabled"))
             {
-                Directory.Move(path, "Mods\\Disabled\\" + path.Split("\\").Last());
+                Directory.Move(path, "Mods/Disabled/" + Path.GetFileName(path));
             }
             foreach (DataGridViewRow row in mods.Rows)
             {
