@@ -119,17 +119,11 @@ public class Jobs : IDisposable
     [Fact]
     public void SelfUpdateStartsTheInstallerOfANewerVersion()
     {
-        Directory.CreateDirectory("packages/drarovio-HBModManager-1.2.4");
-        File.Copy("packages/drarovio-HBModManager-1.2.3/manifest.json", "packages/drarovio-HBModManager-1.2.4/manifest.json");
+        Publish("drarovio-HBModManager-1.2.3", "drarovio-HBModManager-1.2.4");
         File.Copy(Path.Combine(Output, "HBModManagerInstaller.exe"), "packages/drarovio-HBModManager-1.2.4/HBModManagerInstaller.exe");
         Start();
         Assert.StartsWith("There is an update available", messages.Single());
-        var watch = Stopwatch.StartNew();
-        while (!File.Exists("HBModManagerInstaller.log") && watch.Elapsed < TimeSpan.FromSeconds(20))
-        {
-            Thread.Sleep(100);
-        }
-        Assert.Equal("HBModManagerInstaller stand-in started", File.ReadAllText("HBModManagerInstaller.log"));
+        Assert.True(SpinWait.SpinUntil(() => File.Exists("HBModManagerInstaller.log") && File.ReadAllText("HBModManagerInstaller.log") == "HBModManagerInstaller stand-in started", TimeSpan.FromSeconds(20)));
     }
 
     [Fact]
