@@ -74,10 +74,13 @@ namespace HBModManager
                             var task2 = client.GetStreamAsync(melonLoader);
                             task2.Wait();
                             var tempFile = Path.GetTempFileName();
-                            var fileStream = new FileStream(tempFile, FileMode.Create);
-                            task2.Result.CopyTo(fileStream);
-                            fileStream.Close();
+                            using (var stream = task2.Result)
+                            using (var fileStream = new FileStream(tempFile, FileMode.Create))
+                            {
+                                stream.CopyTo(fileStream);
+                            }
                             using (var zip = ZipFile.OpenRead(tempFile)) zip.ExtractToDirectory(game, true);
+                            File.Delete(tempFile);
                             Directory.CreateDirectory(game + "/Mods");
                             Directory.CreateDirectory(game + "/UserData");
                         }
@@ -244,14 +247,17 @@ namespace HBModManager
             var task = client.GetStreamAsync(mod.latest.download_url);
             task.Wait();
             var tempFile = Path.GetTempFileName();
-            var fileStream = new FileStream(tempFile, FileMode.Create);
-            task.Result.CopyTo(fileStream);
-            fileStream.Close();
+            using (var stream = task.Result)
+            using (var fileStream = new FileStream(tempFile, FileMode.Create))
+            {
+                stream.CopyTo(fileStream);
+            }
             ZipFile.ExtractToDirectory(tempFile, "Mods/Enabled/" + mod.latest.full_name);
+            File.Delete(tempFile);
             foreach (var dependancy in mod.latest.dependencies!)
             {
                 var package = dependancy.Split("-");
-                if (package[0] != "LavaGang" && package[1] != "MelonLoader")
+                if (package[0] != "LavaGang" || package[1] != "MelonLoader")
                 {
                     bool installed = false;
                     foreach (var directory in Directory.GetDirectories("Mods/Enabled"))
@@ -381,6 +387,7 @@ namespace HBModManager
             string version = InstallMod(row.Cells[2].Value.ToString()!, row.Cells[1].Value.ToString()!);
             if (version != "")
             {
+                row.Cells[0].Value = true;
                 row.Cells[4].Value = "";
                 row.Cells[3].Value = version;
             }

@@ -233,6 +233,7 @@ public class Jobs : IDisposable
         Installed();
         Publish("Sample-Weapons-1.0.0", "Sample-Weapons-1.1.0");
         var form = Start();
+        ClickCell(form, 0, "Weapons");
         ClickCell(form, 4, "Weapons");
         Assert.Equal(new[] { "True Arena Sample 1.0.0  Uninstall", "True Weapons Sample 1.1.0  Uninstall" }, Rows(form).OrderBy(row => row));
         Assert.Equal(new[] { "Sample-Arena-1.0.0", "Sample-Weapons-1.1.0" }, Folders("Mods/Enabled").OrderBy(folder => folder));
