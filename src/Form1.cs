@@ -58,9 +58,8 @@ namespace HBModManager
                         var match = DriveRegex().Match(line);
                         if (match.Success)
                         {
-                            var path = line;
                             var drive = line.IndexOf(match.ToString());
-                            path = path[drive..].Replace("\\\\", "/").Replace("\"", "/steamapps/common/Hard Bullet");
+                            var path = line[drive..].Replace("\\\\", "/").Replace("\"", "/steamapps/common/Hard Bullet");
                             if (Directory.Exists(path))
                             {
                                 game = path;
