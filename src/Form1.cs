@@ -199,7 +199,7 @@ namespace HBModManager
             }
             if (modded)
             {
-                if (!mod!.is_deprecated)
+                if (!mod.is_deprecated)
                 {
                     bool installed = false;
                     foreach (var directory in Directory.GetDirectories("Mods/Enabled"))
